@@ -33,8 +33,7 @@ namespace CommonService.Utils.Common
                 string sVERSION_TLS12 = ConfigUtils.GetConfigValue("WEB_TLS12");
                 // The TLS setting is process-wide on ServicePointManager. Once one call sets it,
                 // every later request in the process uses it, not just this one. A missing config
-                // value would make Equals throw, and the outer catch turns that into a failed
-                // call.
+                // value reads as empty and leaves the setting as it is.
                 if (sVERSION_TLS12.Equals("Y"))
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
