@@ -55,8 +55,7 @@ namespace CommonService.Utils.Common
                 sub.ContentLength = stContent.Length;
                 LogHelper.InfoInterface("PostTrans_Json", "设置超时时间="+timeout);
                 sub.Timeout = timeout;
-                // A null proxy bypasses any system proxy for the first attempt. The retry below
-                // does not set it, so a second attempt may go through the default proxy.
+                // A null proxy bypasses any system proxy, for the retry below too.
                 sub.Proxy = null;
 
                 //添加token
@@ -105,6 +104,9 @@ namespace CommonService.Utils.Common
                         sub.ContentType = "application/json";
                         sub.ContentLength = stContent.Length;
                         sub.Timeout = timeout;
+                        sub.Proxy = null;
+                        if (!string.IsNullOrEmpty(accessToken))
+                            sub.Headers.Add("Authorization", accessToken);
                         using (var stream = sub.GetRequestStream())
                         {
                             stream.Write(stContent, 0, stContent.Length);
@@ -203,8 +205,7 @@ namespace CommonService.Utils.Common
                 }
                 WebRequest req = WebRequest.Create(new System.Uri(url));
                 req.Method = "POST";
-                // 50 * 10000 = 500000 ms, roughly 8.3 minutes, not 50 seconds.
-                req.Timeout = 50 *10000;
+                req.Timeout = 50 * 1000;
                 req.ContentType = "application/x-www-form-urlencoded;charset=UTF-8";
 
                 // The null and count check guards the body write. With no parameters, nothing is
@@ -216,18 +217,18 @@ namespace CommonService.Utils.Common
                     if (paramsMap != null)
                     {
                         // SortedDictionary yields keys in ordinal-sorted order, so the form string
-                        // is deterministic. Keys and values are not URL-encoded, so a value
-                        // holding & or = splits into extra fields.
+                        // is deterministic. Keys and values are URL-encoded, so & or = in a value
+                        // stays in that value.
                         foreach (string key in paramsMap.Keys)
                         {
 
                             if (i > 0)
                             {
-                                buffer.AppendFormat("&{0}={1}", key, paramsMap[key]);
+                                buffer.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key]));
                             }
                             else
                             {
-                                buffer.AppendFormat("{0}={1}", key, paramsMap[key]);
+                                buffer.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key]));
                             }
                             i++;
                         }
@@ -289,11 +290,11 @@ namespace CommonService.Utils.Common
 
                             if (i > 0)
                             {
-                                buffer.AppendFormat("&{0}={1}", key, paramsMap[key]);
+                                buffer.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key]));
                             }
                             else
                             {
-                                buffer.AppendFormat("{0}={1}", key, paramsMap[key]);
+                                buffer.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key]));
                             }
                             i++;
                         }
@@ -307,9 +308,14 @@ namespace CommonService.Utils.Common
                 //创建请求
                 var request = new RestSharp.RestRequest(RestSharp.Method.GET);   
                 // RestSharp reports transport failures in the response object rather than
-                // throwing. So this path returns true even on failure, with Content possibly
-                // empty.
+                // throwing, so they are turned into a failed call here.
                 RestSharp.IRestResponse iresp = client.Execute(request);
+                if (iresp.ResponseStatus != RestSharp.ResponseStatus.Completed)
+                {
+                    resp = "访问失败：" + iresp.ErrorMessage;
+                    LogHelper.InfoInterface("接口接收 ", "[" + url + "]错误:" + resp);
+                    return false;
+                }
                 resp = iresp.Content;  
                 LogHelper.InfoInterface("接口接收 ", "[" + url + "]数据:" + resp);
                 return true;
@@ -746,9 +752,8 @@ namespace CommonService.Utils.Common
                 string openid = CommonService.Utils.JsonHelper.GetJObjectValue(jo, "openid");
                 string session_key = CommonService.Utils.JsonHelper.GetJObjectValue(jo, "session_key");
                 string unionid = CommonService.Utils.JsonHelper.GetJObjectValue(jo, "unionid");
-                // Only openid is actually checked, so a response lacking session_key still
-                // succeeds with a null or empty session_key.
-                if (string.IsNullOrEmpty(openid) || string.IsNullOrEmpty(openid))
+                // A response lacking openid or session_key is a failure.
+                if (string.IsNullOrEmpty(openid) || string.IsNullOrEmpty(session_key))
                 {
                     string errcode = CommonService.Utils.JsonHelper.GetJObjectValue(jo, "errcode");
                     string errmsg = CommonService.Utils.JsonHelper.GetJObjectValue(jo, "errmsg");

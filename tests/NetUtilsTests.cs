@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Web;
 using CommonService.Pos_Interface;
 using CommonService.Stubs;
 using CommonService.Utils.Common;
@@ -82,6 +81,7 @@ namespace CommonService.Tests
             string response = "";
             Assert.False(NetUtils.PostTrans_Json(Stand.Url + "missing?retry", "{}", ref response, "Bearer T2"));
             Assert.StartsWith("接口网络再次访问异常：", response);
+            Assert.All(Stand.Got("/missing?retry"), r => Assert.Equal("Bearer T2", (string)r["authorization"]));
             Assert.Equal(2, Stand.Got("/missing?retry").Count);
 
             // appSettings can't be changed at run time: the offline call runs in a domain of its own config.
@@ -116,22 +116,26 @@ namespace CommonService.Tests
         public void PostTransKeyAndValu1PostsTheSortedFields()
         {
             string resp = "";
-            var fields = new SortedDictionary<string, string> { { "b", "2" }, { "a", "1" } };
+            var fields = new SortedDictionary<string, string> { { "b", "2" }, { "a", "x&y=z" } };
             Assert.True(NetUtils.PostTransKeyAndValu1(Stand.Url + "echo", fields, ref resp));
             JObject got = JObject.Parse(resp);
             Assert.Equal("POST", (string)got["method"]);
-            Assert.Equal("a=1&b=2", (string)got["body"]);
+            Assert.Equal("a=x%26y%3Dz&b=2", (string)got["body"]);
         }
 
         [Fact]
         public void PostTransKeyAndValuGetsWithTheFieldsInTheQuery()
         {
             string resp = "";
-            var fields = new SortedDictionary<string, string> { { "b", "2" }, { "a", "1" } };
+            var fields = new SortedDictionary<string, string> { { "b", "2" }, { "a", "x&y=z" } };
             Assert.True(NetUtils.PostTransKeyAndValu(Stand.Url + "echo", fields, ref resp));
             JObject got = JObject.Parse(resp);
             Assert.Equal("GET", (string)got["method"]);
-            Assert.Equal("?a=1&b=2", (string)got["query"]);
+            Assert.Equal("?a=x%26y%3Dz&b=2", (string)got["query"]);
+
+            // Nothing listens on this port: a transport failure is a failed call.
+            Assert.False(NetUtils.PostTransKeyAndValu("http://127.0.0.1:18099/echo", fields, ref resp));
+            Assert.StartsWith("访问失败：", resp);
         }
 
         [Fact]
@@ -226,6 +230,29 @@ namespace CommonService.Tests
             Assert.False(NetUtils.GetWeiXinXcxSessionInfo("wx1", "s1", code, out session, out msg));
             Assert.Null(session);
             Assert.Contains("errcode40163", msg);
+
+            // An answer with an openid and no session_key is a failure too.
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:18091/");
+            listener.Start();
+            listener.BeginGetContext(ar =>
+            {
+                HttpListenerResponse answer = listener.EndGetContext(ar).Response;
+                byte[] body = Encoding.UTF8.GetBytes("{\"openid\":\"o1\"}");
+                answer.OutputStream.Write(body, 0, body.Length);
+                answer.Close();
+            }, null);
+            WeiXinPrefix.Target = "http://127.0.0.1:18091";
+            try
+            {
+                Assert.False(NetUtils.GetWeiXinXcxSessionInfo("wx1", "s1", "c1", out session, out msg));
+                Assert.Null(session);
+            }
+            finally
+            {
+                WeiXinPrefix.Target = Stand.Url.TrimEnd('/');
+                listener.Close();
+            }
         }
     }
 }
