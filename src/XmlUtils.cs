@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace CommonService.Utils.Common
@@ -118,15 +119,14 @@ namespace CommonService.Utils.Common
                     {
                         string str = node.InnerText;
                         double sR;
-                        // TryParse uses the current culture, so on a comma-decimal locale "1.5"
-                        // may not parse as intended.
-                        double.TryParse(str, out sR);
+                        // The dot is the decimal separator whatever the current culture.
+                        double.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out sR);
                         var strs = str.Split('.');
                         r = sR;
                         if (strs.Length >= 2)
                         {
                             double sRR;
-                            double.TryParse(strs[0], out sRR);
+                            double.TryParse(strs[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out sRR);
                             // When the fractional part is zero, the integer part is used. For
                             // example, "3.00" parses to 3 and strs[0] "3" gives 3, so 3 is
                             // returned. "3.50" keeps 3.5. In both cases the numeric value is the

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Threading;
 using System.Xml;
 using CommonService.Utils.Common;
 using Xunit;
@@ -32,6 +34,16 @@ namespace CommonService.Tests
             Assert.Equal(0, XmlUtils.GetChildNodeValueInt(r, "Qty"));
             Assert.Equal(3d, XmlUtils.GetChildNodeValueDouble(r, "Amt"));
             Assert.Equal(3.5d, XmlUtils.GetChildNodeValueDouble(r, "Half"));
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(3.5d, XmlUtils.GetChildNodeValueDouble(r, "Half"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.Equal(0d, XmlUtils.GetChildNodeValueDouble(r, "Missing"));
         }
     }
