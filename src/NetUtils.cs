@@ -218,17 +218,17 @@ namespace CommonService.Utils.Common
                     {
                         // SortedDictionary yields keys in ordinal-sorted order, so the form string
                         // is deterministic. Keys and values are URL-encoded, so & or = in a value
-                        // stays in that value.
+                        // stays in that value, and a null value goes as empty.
                         foreach (string key in paramsMap.Keys)
                         {
 
                             if (i > 0)
                             {
-                                buffer.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key]));
+                                buffer.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
                             }
                             else
                             {
-                                buffer.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key]));
+                                buffer.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
                             }
                             i++;
                         }
@@ -290,11 +290,11 @@ namespace CommonService.Utils.Common
 
                             if (i > 0)
                             {
-                                buffer.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key]));
+                                buffer.AppendFormat("&{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
                             }
                             else
                             {
-                                buffer.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key]));
+                                buffer.AppendFormat("{0}={1}", Uri.EscapeDataString(key), Uri.EscapeDataString(paramsMap[key] ?? ""));
                             }
                             i++;
                         }
@@ -307,12 +307,12 @@ namespace CommonService.Utils.Common
                 client.Timeout = -1;
                 //创建请求
                 var request = new RestSharp.RestRequest(RestSharp.Method.GET);   
-                // RestSharp reports transport failures in the response object rather than
-                // throwing, so they are turned into a failed call here.
+                // RestSharp reports transport failures and error statuses in the response object
+                // rather than throwing, so they are turned into a failed call here.
                 RestSharp.IRestResponse iresp = client.Execute(request);
-                if (iresp.ResponseStatus != RestSharp.ResponseStatus.Completed)
+                if (!iresp.IsSuccessful)
                 {
-                    resp = "访问失败：" + iresp.ErrorMessage;
+                    resp = "访问失败：" + (iresp.ErrorMessage ?? iresp.StatusDescription);
                     LogHelper.InfoInterface("接口接收 ", "[" + url + "]错误:" + resp);
                     return false;
                 }
@@ -369,6 +369,7 @@ namespace CommonService.Utils.Common
             {
                 resStr = "发送失败";
                 LogHelper.InfoInterface("接口失败", ex.Message + "\r\n" + ex.StackTrace);
+                return false;
             }
             finally
             {

@@ -116,22 +116,26 @@ namespace CommonService.Tests
         public void PostTransKeyAndValu1PostsTheSortedFields()
         {
             string resp = "";
-            var fields = new SortedDictionary<string, string> { { "b", "2" }, { "a", "x&y=z" } };
+            var fields = new SortedDictionary<string, string> { { "b", "2" }, { "a", "x&y=z" }, { "c", null } };
             Assert.True(NetUtils.PostTransKeyAndValu1(Stand.Url + "echo", fields, ref resp));
             JObject got = JObject.Parse(resp);
             Assert.Equal("POST", (string)got["method"]);
-            Assert.Equal("a=x%26y%3Dz&b=2", (string)got["body"]);
+            Assert.Equal("a=x%26y%3Dz&b=2&c=", (string)got["body"]);
         }
 
         [Fact]
         public void PostTransKeyAndValuGetsWithTheFieldsInTheQuery()
         {
             string resp = "";
-            var fields = new SortedDictionary<string, string> { { "b", "2" }, { "a", "x&y=z" } };
+            var fields = new SortedDictionary<string, string> { { "b", "2" }, { "a", "x&y=z" }, { "c", null } };
             Assert.True(NetUtils.PostTransKeyAndValu(Stand.Url + "echo", fields, ref resp));
             JObject got = JObject.Parse(resp);
             Assert.Equal("GET", (string)got["method"]);
-            Assert.Equal("?a=x%26y%3Dz&b=2", (string)got["query"]);
+            Assert.Equal("?a=x%26y%3Dz&b=2&c=", (string)got["query"]);
+
+            // An error status is a failed call too.
+            Assert.False(NetUtils.PostTransKeyAndValu(Stand.Url + "missing", fields, ref resp));
+            Assert.StartsWith("访问失败：", resp);
 
             // Nothing listens on this port: a transport failure is a failed call.
             Assert.False(NetUtils.PostTransKeyAndValu("http://127.0.0.1:18099/echo", fields, ref resp));
@@ -144,6 +148,8 @@ namespace CommonService.Tests
             string resStr = "";
             Assert.True(NetUtils.Get(Stand.Url + "echo?by=Get", ref resStr));
             Assert.Equal("?by=Get", (string)JObject.Parse(resStr)["query"]);
+            Assert.False(NetUtils.Get("http://127.0.0.1:18099/echo", ref resStr));
+            Assert.Equal("发送失败", resStr);
 
             string response = "";
             Assert.True(NetUtils.buildHttpRequestGet(Stand.Url + "echo", "?by=build", "", ref response));
