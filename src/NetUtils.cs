@@ -67,9 +67,11 @@ namespace CommonService.Utils.Common
                     stream.Write(stContent, 0, stContent.Length);
                 }
                 //接口返回参数
-                var resStream = new StreamReader(sub.GetResponse().GetResponseStream());
-                var result = resStream.ReadToEnd().Trim();
-                response = result;
+                using (var resStream = new StreamReader(sub.GetResponse().GetResponseStream()))
+                {
+                    var result = resStream.ReadToEnd().Trim();
+                    response = result;
+                }
 
                 LogHelper.InfoInterface("接口接收 ", "[" + url + "]数据:" + response);
                 return true;
@@ -112,9 +114,11 @@ namespace CommonService.Utils.Common
                             stream.Write(stContent, 0, stContent.Length);
                         }
                         //接口返回参数
-                        var resStream = new StreamReader(sub.GetResponse().GetResponseStream());
-                        var result = resStream.ReadToEnd().Trim();
-                        response = result;
+                        using (var resStream = new StreamReader(sub.GetResponse().GetResponseStream()))
+                        {
+                            var result = resStream.ReadToEnd().Trim();
+                            response = result;
+                        }
 
                         LogHelper.InfoInterface("接口异常再次接收 ", "数据:" + response);
                         return true;
@@ -173,9 +177,11 @@ namespace CommonService.Utils.Common
                 }
 
                 //接口返回参数
-                var resStream = new StreamReader(sub.GetResponse().GetResponseStream());
-                var result = resStream.ReadToEnd().Trim();
-                response = result;
+                using (var resStream = new StreamReader(sub.GetResponse().GetResponseStream()))
+                {
+                    var result = resStream.ReadToEnd().Trim();
+                    response = result;
+                }
                 return true;
             }
             catch (Exception ex)
@@ -244,16 +250,18 @@ namespace CommonService.Utils.Common
 
                 LogHelper.InfoInterface("接口发送 ", "[" + url + "]数据:" + buffer.ToString());
                 //接收数据 
-                HttpWebResponse webResp = (HttpWebResponse)req.GetResponse();
-                //如果返回参数没有编码格式，默认使用UTF-8
-                string encoding = webResp.ContentEncoding;
-                if (encoding == null || encoding.Length < 1)
+                using (HttpWebResponse webResp = (HttpWebResponse)req.GetResponse())
                 {
-                    encoding = "UTF-8"; //默认编码   
+                    //如果返回参数没有编码格式，默认使用UTF-8
+                    string encoding = webResp.ContentEncoding;
+                    if (encoding == null || encoding.Length < 1)
+                    {
+                        encoding = "UTF-8"; //默认编码   
+                    }
+                    StreamReader reader = new StreamReader(webResp.GetResponseStream(),
+                   Encoding.GetEncoding(encoding));
+                    resp = reader.ReadToEnd();
                 }
-                StreamReader reader = new StreamReader(webResp.GetResponseStream(),
-               Encoding.GetEncoding(encoding));
-                resp = reader.ReadToEnd();
                 LogHelper.InfoInterface("接口接收 ", "[" + url + "]数据:" + resp);
                 return true;
 
@@ -409,9 +417,11 @@ namespace CommonService.Utils.Common
                 request.Timeout = 30000;
                 request.Headers["accept-type"] = ACCEPT_TYPE;
 
-                var resStream = new StreamReader(request.GetResponse().GetResponseStream());
-                var result = resStream.ReadToEnd().Trim();
-                response = result;
+                using (var resStream = new StreamReader(request.GetResponse().GetResponseStream()))
+                {
+                    var result = resStream.ReadToEnd().Trim();
+                    response = result;
+                }
 
                 return true;
             }
