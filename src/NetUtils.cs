@@ -653,11 +653,10 @@ namespace CommonService.Utils.Common
                         { ztappkey = entity.Appkey; }
                         if (string.IsNullOrEmpty(ztappsecret))
                         { ztappsecret = entity.Appsecret; }
-                        // This default applies only inside the config branch.
-                        if (string.IsNullOrEmpty(dest))
-                        { dest = "BFPLAT"; }
                     }
                 }
+                if (string.IsNullOrEmpty(dest))
+                { dest = "BFPLAT"; }
                 if (string.IsNullOrEmpty(ztipurl) || string.IsNullOrEmpty(ztappkey) || string.IsNullOrEmpty(ztappsecret))
                 {
                     msg = "未找到请求相关配置！";

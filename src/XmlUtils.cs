@@ -34,6 +34,8 @@ namespace CommonService.Utils.Common
         public static XmlElement AppendElement(XmlDocument doc, string elementName, string elementText)
         {
             var element = doc.CreateElement(elementName);
+            if (!string.IsNullOrEmpty(elementText))
+                element.InnerText = elementText;
             return element;
         }
 

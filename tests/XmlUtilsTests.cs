@@ -12,7 +12,7 @@ namespace CommonService.Tests
         public void BuildsNodesUnderARoot()
         {
             var doc = new XmlDocument();
-            XmlElement root = XmlUtils.AppendElement(doc, "Order", "ignored");
+            XmlElement root = XmlUtils.AppendElement(doc, "Order", "");
             doc.AppendChild(root);
             root.AppendChild(XmlUtils.AppendChildNode(doc, "No", "A&1"));
             Assert.Equal("<Order><No>A&amp;1</No></Order>", doc.OuterXml);
