@@ -566,12 +566,12 @@ namespace CommonService.Utils.Common
                 {
                     url = url + "&m_authId=" + CommonService.PubData.GlobalData.GetAuthid();
                 }
-                string requesWebtId = System.Guid.NewGuid().ToString("N");
+                string requestWebId = System.Guid.NewGuid().ToString("N");
                 if (writejl)
                 {
                     // The -1 status row is written before the call. The rows after the call reuse
-                    // requesWebtId, so the request and response entries can be matched.
-                    CommonUtils.SaveIntetfaceInfo(storeId, orderNo, ((int)PubGoutongInterfaceType.POS_PLATFORM).ToString(), "中台接口!" + method, json.Replace(" ", ""), "", "", "", -1, requesWebtId);
+                    // requestWebId, so the request and response entries can be matched.
+                    CommonUtils.SaveIntetfaceInfo(storeId, orderNo, ((int)PubGoutongInterfaceType.POS_PLATFORM).ToString(), "中台接口!" + method, json.Replace(" ", ""), "", "", "", -1, requestWebId);
                 }
                 var flag = PostTrans_Json(url, json, ref response);
                 if (flag)
@@ -579,7 +579,7 @@ namespace CommonService.Utils.Common
                     var result = JsonHelper.FromJson<PlatformService.Data.PlatformDataBase.PlatformResultInfo>(response);
                     if (writejl)
                     {
-                        CommonUtils.SaveIntetfaceInfo(storeId, orderNo, ((int)PubGoutongInterfaceType.POS_PLATFORM).ToString(), "中台接口" + method, request, response.Replace(" ", ""), result.RetCode + result.SubRetCode, result.RetMsg + " " + result.SubRetMsg, 1, requesWebtId);
+                        CommonUtils.SaveIntetfaceInfo(storeId, orderNo, ((int)PubGoutongInterfaceType.POS_PLATFORM).ToString(), "中台接口" + method, request, response.Replace(" ", ""), result.RetCode + result.SubRetCode, result.RetMsg + " " + result.SubRetMsg, 1, requestWebId);
                     }
                     // On success with retrunBase false, callers receive result.Data, or an empty
                     // object when Data is null. So a null return always means failure, and msg
@@ -604,7 +604,7 @@ namespace CommonService.Utils.Common
                 {
                     if (writejl)
                     {
-                        CommonUtils.SaveIntetfaceInfo(storeId, orderNo, ((int)PubGoutongInterfaceType.POS_PLATFORM).ToString(), "中台接口" + method, request, response.Replace(" ", ""), "-1", "", 1, requesWebtId);
+                        CommonUtils.SaveIntetfaceInfo(storeId, orderNo, ((int)PubGoutongInterfaceType.POS_PLATFORM).ToString(), "中台接口" + method, request, response.Replace(" ", ""), "-1", "", 1, requestWebId);
                     }
                     msg = response;
                 }
@@ -675,10 +675,10 @@ namespace CommonService.Utils.Common
                 var json = JsonHelper.ToJson(request, 0);
                 var response = string.Empty;
                 var url = ztipurl + "?source=" + ztappkey + "&dest="+ dest +"&op=" + method + "&verifycode=" + verifycode + "&requestId=" + CommonService.PubData.GlobalData.GetRequestId();
-                string requesWebtId = System.Guid.NewGuid().ToString("N");
+                string requestWebId = System.Guid.NewGuid().ToString("N");
                 if (writejl)
                 {
-                    CommonUtils.SaveIntetfaceInfo(storeId, orderNo, ((int)PubGoutongInterfaceType.POS_PLATFORM).ToString(), "中台接口!" + method, json.Replace(" ", ""), "", "", "", -1, requesWebtId);
+                    CommonUtils.SaveIntetfaceInfo(storeId, orderNo, ((int)PubGoutongInterfaceType.POS_PLATFORM).ToString(), "中台接口!" + method, json.Replace(" ", ""), "", "", "", -1, requestWebId);
                 }
                 var flag = PostTrans_Json(url, json, ref response);
                 if (flag)
@@ -686,7 +686,7 @@ namespace CommonService.Utils.Common
                     var result = JsonHelper.FromJson<PlatformService.Data.PlatformDataBase.PlatformResultInfo>(response);
                     if (writejl)
                     {
-                        CommonUtils.SaveIntetfaceInfo(storeId, orderNo, ((int)PubGoutongInterfaceType.POS_PLATFORM).ToString(), "中台接口" + method, request, response.Replace(" ", ""), result.RetCode + result.SubRetCode, result.RetMsg + " " + result.SubRetMsg, 1, requesWebtId);
+                        CommonUtils.SaveIntetfaceInfo(storeId, orderNo, ((int)PubGoutongInterfaceType.POS_PLATFORM).ToString(), "中台接口" + method, request, response.Replace(" ", ""), result.RetCode + result.SubRetCode, result.RetMsg + " " + result.SubRetMsg, 1, requestWebId);
                     }
                     if (result.RetCode == "0")
                     {
@@ -709,7 +709,7 @@ namespace CommonService.Utils.Common
                 {
                     if (writejl)
                     {
-                        CommonUtils.SaveIntetfaceInfo(storeId, orderNo, ((int)PubGoutongInterfaceType.POS_PLATFORM).ToString(), "中台接口" + method, request, response.Replace(" ", ""), "-1", "", 1, requesWebtId);
+                        CommonUtils.SaveIntetfaceInfo(storeId, orderNo, ((int)PubGoutongInterfaceType.POS_PLATFORM).ToString(), "中台接口" + method, request, response.Replace(" ", ""), "-1", "", 1, requestWebId);
                     }
                     msg = response;
                 }
