@@ -69,8 +69,7 @@ namespace CommonService.Utils.Common
                 //接口返回参数
                 using (var resStream = new StreamReader(sub.GetResponse().GetResponseStream()))
                 {
-                    var result = resStream.ReadToEnd().Trim();
-                    response = result;
+                    response = resStream.ReadToEnd().Trim();
                 }
 
                 LogHelper.InfoInterface("接口接收 ", "[" + url + "]数据:" + response);
@@ -116,8 +115,7 @@ namespace CommonService.Utils.Common
                         //接口返回参数
                         using (var resStream = new StreamReader(sub.GetResponse().GetResponseStream()))
                         {
-                            var result = resStream.ReadToEnd().Trim();
-                            response = result;
+                            response = resStream.ReadToEnd().Trim();
                         }
 
                         LogHelper.InfoInterface("接口异常再次接收 ", "数据:" + response);
@@ -179,8 +177,7 @@ namespace CommonService.Utils.Common
                 //接口返回参数
                 using (var resStream = new StreamReader(sub.GetResponse().GetResponseStream()))
                 {
-                    var result = resStream.ReadToEnd().Trim();
-                    response = result;
+                    response = resStream.ReadToEnd().Trim();
                 }
                 return true;
             }
@@ -341,9 +338,6 @@ namespace CommonService.Utils.Common
         public static bool Get(string url, ref string resStr)
         {
             System.GC.Collect();
-            string response = "";
-
-            string method = "GET";
 
             HttpWebRequest webReq = null;
             HttpWebResponse webRes = null;
@@ -363,7 +357,7 @@ namespace CommonService.Utils.Common
                 }
                 LogHelper.InfoInterface("接口发送 ", "[" + url + "]");
                 webReq = (HttpWebRequest)WebRequest.Create(url);
-                webReq.Method = method;
+                webReq.Method = "GET";
                 //得到返回的HttpWebResponse
                 webRes = (HttpWebResponse)webReq.GetResponse();
                 //用一个StreamReader将字符流读入
@@ -419,8 +413,7 @@ namespace CommonService.Utils.Common
 
                 using (var resStream = new StreamReader(request.GetResponse().GetResponseStream()))
                 {
-                    var result = resStream.ReadToEnd().Trim();
-                    response = result;
+                    response = resStream.ReadToEnd().Trim();
                 }
 
                 return true;
@@ -473,7 +466,7 @@ namespace CommonService.Utils.Common
 
                 // The PostTrans_Json result is ignored. On failure, responseStr holds an error
                 // text, and the JSON parse below then throws or yields a non-success code.
-                var resp = PostTrans_Json(entity.Url + methods, JsonHelper.ToJson(baseParam), ref responseStr,"",timeout);
+                PostTrans_Json(entity.Url + methods, JsonHelper.ToJson(baseParam), ref responseStr,"",timeout);
                 PubData.ResultInfo<object> result = JsonHelper.FromJson<PubData.ResultInfo<object>>(responseStr);
                 // Both 0 and 00 count as success.
                 if (result.Code == "0" || result.Code == "00")
@@ -521,9 +514,6 @@ namespace CommonService.Utils.Common
         /// <returns>接口返回的结果</returns>
         public static object PlatformBase_Util(string storeId,string orderNo, string method, object paramInfo, out string msg,string ztipurl= "",string ztappkey="", string ztappsecret = "",bool retrunBase=false, bool writejl = false,string token="")
         {
-            string sOffline = System.Configuration.ConfigurationManager.AppSettings["OfflineDeployMode"];
-            if (string.IsNullOrEmpty(sOffline)) sOffline = "N";
-
             msg = "";
             object res = null;
             try
@@ -556,7 +546,7 @@ namespace CommonService.Utils.Common
                 // The MD5 sign is computed over secret + compact JSON of the request + secret. The
                 // body sent must be serialized identically (ToJson with 0), or the server's check
                 // fails.
-                verifycode = CommonService.Utils.Crypto.EncryptUtils.SignMd5(Encoding.UTF8, ztappsecret + CommonService.Utils.JsonHelper.ToJson(request, 0) + ztappsecret);
+                verifycode = CommonService.Utils.Crypto.EncryptUtils.SignMd5(Encoding.UTF8, md5Str);
                 var json = JsonHelper.ToJson(request, 0);
                 var response = string.Empty;
                 // The query values are concatenated unencoded, so method and appkey must not
@@ -635,9 +625,6 @@ namespace CommonService.Utils.Common
         /// <returns>接口返回的结果</returns>
         public static object PlatformBase_UtilHT(string storeId, string orderNo, string method, object paramInfo, out string msg, string ztipurl = "", string ztappkey = "", string ztappsecret = "", bool retrunBase = false, bool writejl = false, string token = "",string dest="")
         {
-            string sOffline = System.Configuration.ConfigurationManager.AppSettings["OfflineDeployMode"];
-            if (string.IsNullOrEmpty(sOffline)) sOffline = "N";
-
             msg = "";
             object res = null;
             try
@@ -668,7 +655,7 @@ namespace CommonService.Utils.Common
                 string verifycode = "";
                 string md5Str = ztappsecret + CommonService.Utils.JsonHelper.ToJson(request, 0) + ztappsecret;
 
-                verifycode = CommonService.Utils.Crypto.EncryptUtils.SignMd5(Encoding.UTF8, ztappsecret + CommonService.Utils.JsonHelper.ToJson(request, 0) + ztappsecret);
+                verifycode = CommonService.Utils.Crypto.EncryptUtils.SignMd5(Encoding.UTF8, md5Str);
                 // Logs the computed signature, not the secret.
                 LogHelper.Info("Platform请求", "加密串", verifycode);
 
@@ -694,7 +681,6 @@ namespace CommonService.Utils.Common
                             res = result;
                         else
                         {
-                            var jsonResData = JsonHelper.ToJson(result.Data);
                             res = new object();
                             if (result.Data != null)
                                 res = result.Data;
@@ -819,8 +805,7 @@ namespace CommonService.Utils.Common
                 webResp = webReq.GetResponse();
                 sm = webResp.GetResponseStream();
                 sr = new StreamReader(sm);
-                string strRespData = sr.ReadToEnd();
-                getData = strRespData.ToString();
+                getData = sr.ReadToEnd();
             }
             catch (Exception ex)
             {

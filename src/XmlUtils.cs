@@ -74,7 +74,7 @@ namespace CommonService.Utils.Common
                 if (targetName.Equals(node.Name))
                 {
                     // Only the exact, case-sensitive text Y is true. y, true and 1 all give false.
-                    return node.InnerText.ToString().Equals("Y");
+                    return node.InnerText.Equals("Y");
                 }
             }
             return false;
