@@ -715,7 +715,7 @@ namespace CommonService.Utils.Common
         /// <param name="appId">小程序ID</param>
         /// <param name="appSecret">小程序SECRET(小程序秘钥)</param>
         /// <param name="code">wx.login接口获取到请求后台的code值</param>
-        /// <param name="rMstg">如果出错返回结果</param>
+        /// <param name="rMsg">如果出错返回结果</param>
         /// <returns></returns>
         public static bool GetWeiXinXcxSessionInfo(string appId, string appSecret, string code, out WeiXinApi.WeiXinXcxSessionInfo sessionInfo, out string rMsg)
         {
